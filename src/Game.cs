@@ -120,6 +120,7 @@ public class Game : MonoBehaviour
     void Start()
     {
         LoadPreferences();
+        InitColors();
 
         Input.multiTouchEnabled = false;
 
@@ -955,7 +956,11 @@ public class Game : MonoBehaviour
                 }
             }
 
-            gameOver = !canFit2;
+            if (canFit2)
+            {
+                gameOver = false;
+                break;
+            }
         }
         return gameOver;
     }
@@ -2792,6 +2797,7 @@ public class Game : MonoBehaviour
     private void Rotate()
     {
         if (Preferences.DemoStep == 2) return; //turn off rotate for tutorial
+        Audio.Instance.PlayRotate();
         exitAndRotateNext = false;
         if (!isRotating)
         {
@@ -3116,6 +3122,8 @@ public class Game : MonoBehaviour
 
     void GameOver()
     {
+        Preferences.MarkGameCompleted();
+        Audio.Instance.PlayGameOver();
         DialogController.instance.ShowDialog(DialogType.Win, DialogShow.STACK);
         ReportData();
     }
@@ -3142,6 +3150,7 @@ public class Game : MonoBehaviour
     public void StartAfterDelay()
     {
         ContinueRevive = true;
+        Preferences.MarkGameStarted();
         CleanupAnimated();
         StartGame();
     }

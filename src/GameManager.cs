@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using System;
 using UnityEngine.UI;
+using ZKWCryptoPlayerPrefs;
 
 /// <summary>
 /// Central controller for a game session. It runs a state machine, saves and restores the board,

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class FigureObjectProperties : MonoBehaviour
+{
+    public int NextFigureIndex;
+    public int NextFigureRotateAngle;
+}

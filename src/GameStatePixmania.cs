@@ -1,0 +1,13 @@
+public enum GameStatePixmania
+{
+    TitleScreen,
+    Initializing,
+    PlayerTurn,
+    Processing,
+    Merging,
+    WaitingBeforeMergingNext,
+    CheckMoreSteps,
+    FigureReturningBack,
+    Pause,
+    GameOver
+}

@@ -1,0 +1,4 @@
+public class Music
+{
+    public enum Type { None, Main }
+}

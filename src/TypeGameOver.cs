@@ -1,0 +1,5 @@
+public enum TypeGameOver
+{
+    NONE,
+    TIME_IS_OVER
+}
