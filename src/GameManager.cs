@@ -644,7 +644,7 @@ public class GameManager : MonoBehaviour {
             Prefs.firstTutorialPanelRunningState = false;
         }
 
-        Instance.ChangeState (GameState.GamersTurn);
+        Instance.ChangeState (GameState.CheckMoreSteps);
     }
 
     private void StateUpdateGamersTurn () {

@@ -34,6 +34,9 @@ public class PauseDialog : Dialog
 		if (Game.Instance != null) {
 			Game.Instance.SaveGame ();
 		}
+		if (GameManager.Instance != null) {
+			GameManager.Instance.SaveGameJson ();
+		}
 		CUtils.LoadScene (0, true);
 		Sound.instance.PlayButton(Sound.Button.Default);
 		Close();
@@ -43,6 +46,9 @@ public class PauseDialog : Dialog
 	public void OnRestartClick() {
 		if (Game.Instance != null) {
 			Game.Instance.Cleanup();
+		}
+		if (GameManager.Instance != null) {
+			GameManager.Instance.SaveGame0 ();
 		}
 		CUtils.LoadScene (1, true);
 		Sound.instance.PlayButton(Sound.Button.Default);
