@@ -1248,6 +1248,7 @@ public class Game : MonoBehaviour
                 if (PorF.Length == 2)
                 {
                     int bl1 = int.Parse(PorF[0]);
+                    rotateAngle = int.Parse(PorF[1]);
                     cont = BuildSingleContainer(bl1);
                 }
                 else if (PorF.Length == 3)
@@ -1858,13 +1859,17 @@ public class Game : MonoBehaviour
             print("[Preferences.HasGameCompleted]");
             if(NextFigureList.Count == 0) InitNextFigureList(true);
             Preferences.MarkGameStarted();
+            SaveGame();
         }
         else
         {
             bool Loaded = LoadGame();
             if (!Loaded)
             {
-                InitNextFigureList(true);
+                // A damaged save may have left part of its board: the scene starts again as a new
+                // game.
+                CUtils.LoadScene(1);
+                return;
             }
         }
 
