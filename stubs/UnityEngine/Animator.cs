@@ -31,7 +31,7 @@ namespace UnityEngine
         // state's clip, started each time the animator becomes active. Clones keep the events.
         public void AddClipEvent(string trigger, float time, string method)
         {
-            clipEvents.Add(new ClipEvent { trigger = trigger, time = time, method = method });
+            clipEvents.Add(new ClipEvent { trigger = trigger ?? "", time = time, method = method });
         }
 
         // Starts (or restarts) the trigger's clip.
@@ -53,7 +53,7 @@ namespace UnityEngine
 
         void OnEnable()
         {
-            Begin(null);
+            Begin("");
         }
 
         void OnDisable()
