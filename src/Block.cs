@@ -15,11 +15,12 @@ public class BlockProperties : MonoBehaviour
     public Point Position;
 
     /// <summary>
-    /// Both boosters are tried in turn; each returns at once unless its flag is on.
+    /// Both boosters are tried in turn on a placed block; each returns at once unless its flag is
+    /// on. A queued figure's blocks (with a parent) have no cell.
     /// </summary>
     public void OnMouseDown()
     {
-        if (Game.Instance == null)
+        if (Game.Instance == null || transform.parent != null)
         {
             return;
         }

@@ -438,6 +438,12 @@ public class Game : MonoBehaviour
         else if (NextFigureList.Count == 0) {
             InitNextFigureList(canFit2);
             CheckGameOverByCurrentNextFigure();
+            // A fresh 3-block set keeps its dealt angles, so it may not fit anywhere.
+            if (CurrentMode == GameMode.MODE_3_BLOCKS && IsGameOverByFitAbsent3BlocksMode())
+            {
+                ChangeState(GameStatePixmania.GameOver);
+                return;
+            }
         }
         else {
             if (CurrentMode == GameMode.MODE_3_BLOCKS)
@@ -2429,6 +2435,9 @@ public class Game : MonoBehaviour
                         MapBlock mbAx = room.GetComponent<MapBlock>();
                         if (mbAx.IsOccupied && mbAx.LinkedBlock != null)
                         {
+                            Bomb bomb = mbAx.LinkedBlock.GetComponent<Bomb>();
+                            bomb.FreeBlock();
+                            bombList.Remove(bomb);
                             // Cleared blocks are handed to the blast animation, which owns them
                             // from here; the cell links are dropped at once.
                             ba.Zombies.AddLast(mbAx.LinkedBlock);
@@ -2667,6 +2676,8 @@ public class Game : MonoBehaviour
             //Selector
             _Offset = p - go.transform.position;
             SelectedFigure = go;
+            // A figure returns to its own slot; 3-block mode has three.
+            FigureStartPosition = go.transform.position;
             // With the trash bin active, the tap trashes the figure through the booster manager
             // instead of starting a drag.
             if (TrashBinON)

@@ -92,6 +92,7 @@ public class UIBoosterManager : MonoBehaviour
 	void ShowUIBoosterTutorial(BoosterType boosterType)
 	{
 		Prefs.selectedBoosterId = (int)boosterType;
+		UpdateUIBoosterTutorialQuestionImages();
 		DialogController.instance.ShowDialog (DialogType.BoosterExplanation, DialogShow.STACK);
 	}
 
