@@ -286,7 +286,7 @@ public static class Host
     {
         StringBuilder view = new StringBuilder();
         view.AppendLine("scene " + Engine.Scene + (Engine.Scene == 0 ? " (home)" : " (" + Program + " game)")
-            + "  mode " + Game.CurrentMode + "  form " + (Prefs.selectedFigureForm == 0 ? "hex" : "square")
+            + "  mode " + (Engine.Scene == 1 && Program == "link" ? GameManager.CurrentMode : Game.CurrentMode) + "  form " + (Prefs.selectedFigureForm == 0 ? "hex" : "square")
             + "  figures " + new string[] { "circle", "square", "hex" }[Mathf.Clamp(Prefs.selectedFigureNumbering, 0, 2)]);
 
         string dialogs = string.Join(", ", UnityEngine.Object.FindObjectsOfType(typeof(Dialog)).Select(d => d.name));

@@ -12,7 +12,9 @@ public static class TestHost
 {
     static TestHost()
     {
-        Environment.SetEnvironmentVariable("PLAYERPREFS", Path.Combine(Path.GetTempPath(), "PlayerPrefs-tests-" + Environment.ProcessId + ".txt"));
+        string path = Path.Combine(Path.GetTempPath(), "PlayerPrefs-tests-" + Environment.ProcessId + ".txt");
+        Environment.SetEnvironmentVariable("PLAYERPREFS", path);
+        AppDomain.CurrentDomain.ProcessExit += (sender, e) => File.Delete(path);
     }
 
     public static string Start(string program, int seed = 1)
