@@ -11,32 +11,13 @@ public class BoosterTests
     /// <summary>Enters a mode with the tutorial watched, the boosters' explanations read and 1000 coins.</summary>
     static void Enter(GameMode mode, int form = 0)
     {
-        TestHost.Start("block");
-        Preferences.MarkDemoWatched();
-        Prefs.selectedFigureForm = form;
-        TestHost.Run("call HomeController OnClickModeButton " + (int)mode, "call Dialog Close");
+        TestHost.EnterBlock(mode, form);
         for (int booster = 1; booster <= 3; booster++)
         {
             Press(booster);
             TestHost.Run("call Dialog Close");
         }
         CurrencyController.CreditBalance(1000);
-    }
-
-    static GameObject Put(int i, int j, int value, int bomb = 0)
-    {
-        MapBlock cell = Game.Instance.Map[i, j].GetComponent<MapBlock>();
-        cell.IsOccupied = true;
-        cell.LinkedBlock = Game.Instance.BuildBlock(value);
-        cell.LinkedBlock.transform.position = cell.Center;
-        cell.LinkedBlock.GetComponent<BlockProperties>().Position = cell.Position;
-        if (bomb > 0)
-        {
-            cell.LinkedBlock.GetComponent<Bomb>().countDownCurrent = bomb;
-            cell.LinkedBlock.GetComponent<Bomb>().OccupyBlock();
-            Game.Instance.bombList.Add(cell.LinkedBlock.GetComponent<Bomb>());
-        }
-        return cell.LinkedBlock;
     }
 
     static GameObject At(int i, int j) => Game.Instance.Map[i, j].GetComponent<MapBlock>().LinkedBlock;
@@ -96,8 +77,8 @@ public class BoosterTests
     public void HammerRemovesTheTappedBlockWithItsBomb()
     {
         Enter(GameMode.MODE_BOMB);
-        GameObject kept = Put(1, 1, 2);
-        GameObject bombed = Put(3, 3, 4, 5);
+        GameObject kept = TestHost.Put(1, 1, 2).gameObject;
+        GameObject bombed = TestHost.Put(3, 3, 4, 5).gameObject;
         Press(2);
         Assert.True(kept.transform.GetChild(4).gameObject.activeSelf);
         Assert.True(bombed.transform.GetChild(4).gameObject.activeSelf);
@@ -116,9 +97,9 @@ public class BoosterTests
     public void BombRemovesTheTappedBlockAndEveryBlockOfItsValue()
     {
         Enter(GameMode.MODE_CLASSIC);
-        Put(1, 1, 2);
-        Put(3, 3, 2);
-        Put(2, 2, 3);
+        TestHost.Put(1, 1, 2);
+        TestHost.Put(3, 3, 2);
+        TestHost.Put(2, 2, 3);
         Press(3);
         TestHost.Run("tap 1 1");
         Assert.Null(At(1, 1));
@@ -148,7 +129,7 @@ public class BoosterTests
     public void TappingAQueuedFigureLeavesTheBoardAndCoinsAlone(int booster)
     {
         Enter(GameMode.MODE_CLASSIC, 1);
-        GameObject block = Put(0, 0, 2);
+        GameObject block = TestHost.Put(0, 0, 2).gameObject;
         Press(booster);
         Vector3 p = Game.Instance.NextFigureList[0].transform.GetChild(0).position;
         TestHost.Run($"down {p.x} {p.y}", $"up {p.x} {p.y}");

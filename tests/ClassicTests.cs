@@ -11,10 +11,7 @@ public class ClassicTests
     // Seed 3 deals a single 2 first, seed 1 a pair 1-1 (both forms).
     static void Enter(int seed, int form = 0)
     {
-        TestHost.Start("block", seed);
-        Preferences.MarkDemoWatched();
-        Prefs.selectedFigureForm = form;
-        TestHost.Run("call HomeController OnClickModeButton 0", "call Dialog Close");
+        TestHost.EnterBlock(GameMode.MODE_CLASSIC, form, seed);
     }
 
     static MapBlock Cell(int i, int j) => G.Map[i, j].GetComponent<MapBlock>();
@@ -23,22 +20,13 @@ public class ClassicTests
 
     static int Value(int i, int j) => Cell(i, j).IsOccupied ? Cell(i, j).LinkedBlock.GetComponent<BlockProperties>().Value : 0;
 
-    static void Put(int i, int j, int v)
-    {
-        MapBlock mb = Cell(i, j);
-        mb.IsOccupied = true;
-        mb.LinkedBlock = G.BuildBlock(v);
-        mb.LinkedBlock.transform.position = mb.Center;
-        mb.LinkedBlock.GetComponent<BlockProperties>().Position = mb.Position;
-    }
-
     // Fills the free cells but the listed ones ("i,j i,j") with 1..6, no two neighbours equal.
     static void Fill(string keep)
     {
         for (int i = 0; i < 5; i++)
             for (int j = 0; j < 5; j++)
                 if (G.Map[i, j] != null && !Cell(i, j).IsOccupied && !keep.Contains(i + "," + j))
-                    Put(i, j, (i + 3 * j) % 6 + 1);
+                    TestHost.Put(i, j, (i + 3 * j) % 6 + 1);
     }
 
     static void FigureValue(int v) => G.NextFigureList[0].GetComponentInChildren<BlockProperties>().Value = v;
@@ -81,7 +69,7 @@ public class ClassicTests
     public void FiguresLightSnapReturnAndRotateOnTap(int form, int angle)
     {
         Enter(1, form);
-        Put(0, 2, 5);
+        TestHost.Put(0, 2, 5);
         GameObject figure = G.NextFigureList[0];
         Vector3 start = figure.transform.position;
         TestHost.Run("drop 0 0 2");
@@ -113,7 +101,7 @@ public class ClassicTests
     public void ThreeEqualBlocksMergeAndChainPayingScoreAndCoins()
     {
         Enter(3);
-        Put(1, 2, 2); Put(3, 2, 2); Put(2, 1, 3); Put(2, 3, 3);
+        TestHost.Put(1, 2, 2); TestHost.Put(3, 2, 2); TestHost.Put(2, 1, 3); TestHost.Put(2, 3, 3);
         TestHost.Run("drop 0 2 2");
         Assert.Equal(4, Value(2, 2));
         Assert.Single(Cells(), mb => mb.IsOccupied);
@@ -134,7 +122,7 @@ public class ClassicTests
     {
         Enter(3);
         int[] cells = { 1, 2, 3, 2, 2, 1, 2, 3 };
-        for (int k = 0; k < blocks - 1; k++) Put(cells[2 * k], cells[2 * k + 1], 2);
+        for (int k = 0; k < blocks - 1; k++) TestHost.Put(cells[2 * k], cells[2 * k + 1], 2);
         TestHost.Run("drop 0 2 2", "wait 1");
         Assert.Equal(3, Value(2, 2));
         Assert.Equal(score, ScoreController.GetBalance());
@@ -150,7 +138,7 @@ public class ClassicTests
     public void NeighboursFollowRowParityOnHexAndFourSidesOnSquares(int form, int i, int j, int ai, int aj, int bi, int bj, bool merges)
     {
         Enter(3, form);
-        Put(ai, aj, 2); Put(bi, bj, 2);
+        TestHost.Put(ai, aj, 2); TestHost.Put(bi, bj, 2);
         TestHost.Run($"drop 0 {i} {j}");
         Assert.Equal(merges ? 3 : 2, Value(i, j));
         Assert.Equal(!merges, Cell(ai, aj).IsOccupied);
@@ -162,7 +150,7 @@ public class ClassicTests
     public void ThreeSevensBlastTheirSurroundings(int form, string area, int coins)
     {
         Enter(3, form);
-        Put(1, 2, 7); Put(3, 2, 7);
+        TestHost.Put(1, 2, 7); TestHost.Put(3, 2, 7);
         Fill("2,2");
         FigureValue(7);
         GameObject[] cleared = area.Split(' ').Select(c => Cell(c[0] - '0', c[2] - '0').LinkedBlock).ToArray();
@@ -180,7 +168,7 @@ public class ClassicTests
     public void ANewSevenCarriesTheHelpMarkerAndATapOpensTheHelp(bool onMarker)
     {
         Enter(3);
-        Put(1, 2, 6); Put(3, 2, 6);
+        TestHost.Put(1, 2, 6); TestHost.Put(3, 2, 6);
         FigureValue(6);
         TestHost.Run("drop 0 2 2");
         GameObject marker = Cell(2, 2).LinkedBlock.transform.GetChild(2).gameObject;

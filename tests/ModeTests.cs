@@ -7,32 +7,14 @@ public class ModeTests
 {
     static void Enter(GameMode mode, int form = 0, int seed = 1)
     {
-        TestHost.Start("block", seed);
-        Preferences.MarkDemoWatched();
-        Prefs.selectedFigureForm = form;
-        TestHost.Run("call HomeController OnClickModeButton " + (int)mode, "call Dialog Close");
-    }
-
-    static Bomb Put(int i, int j, int value, int bomb = 0)
-    {
-        MapBlock cell = Game.Instance.Map[i, j].GetComponent<MapBlock>();
-        cell.IsOccupied = true;
-        cell.LinkedBlock = Game.Instance.BuildBlock(value);
-        cell.LinkedBlock.transform.position = cell.Center;
-        cell.LinkedBlock.GetComponent<BlockProperties>().Position = cell.Position;
-        Bomb b = cell.LinkedBlock.GetComponent<Bomb>();
-        if (bomb == 0) return b;
-        b.countDownCurrent = bomb;
-        b.OccupyBlock();
-        Game.Instance.bombList.Add(b);
-        return b;
+        TestHost.EnterBlock(mode, form, seed);
     }
 
     static void FillBut(int i1, int j1, int i2, int j2)
     {
         for (int i = 0; i < 5; i++)
             for (int j = 0; j < 5; j++)
-                if (Game.Instance.Map[i, j] != null && !(i == i1 && j == j1) && !(i == i2 && j == j2)) Put(i, j, 1 + (i + 2 * j) % 6);
+                if (Game.Instance.Map[i, j] != null && !(i == i1 && j == j1) && !(i == i2 && j == j2)) TestHost.Put(i, j, 1 + (i + 2 * j) % 6);
     }
 
     // Drops the figure on the first free cell that takes it.
@@ -156,8 +138,8 @@ public class ModeTests
         TestHost.Run("call PauseDialog OnContinueClick");
         Assert.InRange(timed.currentTime, paused - 1.1f, paused - 0.9f);
 
-        Put(1, 2, 5);
-        Put(3, 2, 5);
+        TestHost.Put(1, 2, 5);
+        TestHost.Put(3, 2, 5);
         SetFigure(5);
         timed.currentTime = 20;
         TestHost.Run("drop 0 2 2");
@@ -217,7 +199,7 @@ public class ModeTests
     public void TheFirstBombToReachZeroEndsTheGameThatMove()
     {
         Enter(GameMode.MODE_BOMB);
-        Bomb[] bombs = { Put(0, 1, 1, 2), Put(4, 2, 2, 1), Put(0, 3, 3, 3) };
+        Bomb[] bombs = { TestHost.Put(0, 1, 1, 2), TestHost.Put(4, 2, 2, 1), TestHost.Put(0, 3, 3, 3) };
         EndMove();
         Assert.Contains("WinDialog", TestHost.Run("wait 0"));
         Assert.Equal(new[] { 1, 0, 3 }, bombs.Select(b => b.countDownCurrent));
@@ -229,9 +211,9 @@ public class ModeTests
     public void MergingOrBlastingABlockRemovesItsBomb(int value, int bombI, int bombJ)
     {
         Enter(GameMode.MODE_BOMB);
-        Put(1, 2, value);
-        Put(2, 2, value);
-        Put(bombI, bombJ, bombI == 1 ? value : 4, 1);
+        TestHost.Put(1, 2, value);
+        TestHost.Put(2, 2, value);
+        TestHost.Put(bombI, bombJ, bombI == 1 ? value : 4, 1);
         SetFigure(value);
         TestHost.Run("drop 0 3 2", "wait 1");
         Assert.Null(Game.Instance.Map[bombI, bombJ].GetComponent<MapBlock>().LinkedBlock);

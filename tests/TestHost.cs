@@ -25,6 +25,37 @@ public static class TestHost
         return Host.Boot(program, seed);
     }
 
+    /// <summary>
+    /// Enters a block-game mode with the tutorial watched and the how-to-play dialog closed.
+    /// </summary>
+    public static void EnterBlock(GameMode mode, int form = 0, int seed = 1)
+    {
+        Start("block", seed);
+        Preferences.MarkDemoWatched();
+        Prefs.selectedFigureForm = form;
+        Run("call HomeController OnClickModeButton " + (int)mode, "call Dialog Close");
+    }
+
+    /// <summary>
+    /// Puts a block on cell i,j as a loaded game does, with its bomb armed at that count if given.
+    /// </summary>
+    public static Bomb Put(int i, int j, int value, int bomb = 0)
+    {
+        MapBlock cell = Game.Instance.Map[i, j].GetComponent<MapBlock>();
+        cell.IsOccupied = true;
+        cell.LinkedBlock = Game.Instance.BuildBlock(value);
+        cell.LinkedBlock.transform.position = cell.Center;
+        cell.LinkedBlock.GetComponent<BlockProperties>().Position = cell.Position;
+        Bomb b = cell.LinkedBlock.GetComponent<Bomb>();
+        if (bomb > 0)
+        {
+            b.countDownCurrent = bomb;
+            b.OccupyBlock();
+            Game.Instance.bombList.Add(b);
+        }
+        return b;
+    }
+
     public static string Run(params string[] commands)
     {
         string view = null;
