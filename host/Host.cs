@@ -72,7 +72,7 @@ public static class Host
 
         if (error != null)
         {
-            return error + "\n" + Usage + "\n" + View();
+            return error + "; " + Usage + "\n" + View();
         }
 
         Engine.Run(1);
