@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): Component, Behaviour and MonoBehaviour (Invoke,
 // coroutines), with WaitForSeconds and Coroutine.
 using System.Collections;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -85,9 +84,8 @@ namespace UnityEngine
     public sealed class Coroutine
     {
         internal MonoBehaviour owner;
-        internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        internal IEnumerator routine;
         internal double resumeAt;
-        internal Coroutine waitFor;
         internal long lastFrame;
         internal bool done;
     }

@@ -362,8 +362,7 @@ namespace UnityEngine
                 Debug.Error("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            var co = new Coroutine { owner = owner, lastFrame = frameCount };
-            co.stack.Push(routine);
+            var co = new Coroutine { owner = owner, routine = routine, lastFrame = frameCount };
             Step(co);
             if (!co.done) coroutines.Add(co);
             return co;
@@ -379,36 +378,19 @@ namespace UnityEngine
                     co.done = true;
                     continue;
                 }
-                if (co.resumeAt > now + Epsilon || (co.waitFor != null && !co.waitFor.done)) continue;
+                if (co.resumeAt > now + Epsilon) continue;
                 co.lastFrame = frameCount;
                 co.resumeAt = 0;
-                co.waitFor = null;
                 Step(co);
             }
             coroutines.RemoveAll(co => co.done);
         }
 
+        // Runs the routine to its next yield: null waits a frame, WaitForSeconds its time.
         static void Step(Coroutine co)
         {
-            while (co.stack.Count > 0)
-            {
-                IEnumerator e = co.stack.Peek();
-                if (!e.MoveNext())
-                {
-                    co.stack.Pop();
-                    continue;
-                }
-                object yielded = e.Current;
-                if (yielded is IEnumerator nested)
-                {
-                    co.stack.Push(nested);
-                    continue;
-                }
-                if (yielded is WaitForSeconds wait) co.resumeAt = now + wait.seconds;
-                else if (yielded is Coroutine other) co.waitFor = other;
-                return;
-            }
-            co.done = true;
+            if (!co.routine.MoveNext()) co.done = true;
+            else if (co.routine.Current is WaitForSeconds wait) co.resumeAt = now + wait.seconds;
         }
     }
 
