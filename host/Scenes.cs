@@ -38,14 +38,9 @@ public static class Scenes
 
     public static void Block()
     {
-        GameObject prefabs = Make("BlockPrefabs", null);
-        prefabs.SetActive(false);
-        GameObject root = Make("BlockScene", null);
-        root.SetActive(false);
+        GameObject prefabs;
+        GameObject root = GameplayScene("Block", out prefabs);
         Transform r = root.transform;
-
-        Make("MainController", r).AddComponent<MainController>().musicByWorld = new Music.Type[0];
-        DialogControllerObject(r, prefabs.transform);
 
         Game game = Make("Game", r).AddComponent<Game>();
         game.CellPrefab = CellPrefab(prefabs.transform);
@@ -146,14 +141,9 @@ public static class Scenes
 
     public static void Link()
     {
-        GameObject prefabs = Make("LinkPrefabs", null);
-        prefabs.SetActive(false);
-        GameObject root = Make("LinkScene", null);
-        root.SetActive(false);
+        GameObject prefabs;
+        GameObject root = GameplayScene("Link", out prefabs);
         Transform r = root.transform;
-
-        Make("MainController", r).AddComponent<MainController>().musicByWorld = new Music.Type[0];
-        DialogControllerObject(r, prefabs.transform);
         GameObject canvas = Make("Canvas", r);
 
         GameManager gameManager = Make("GameManager", r).AddComponent<GameManager>();
@@ -192,6 +182,22 @@ public static class Scenes
         Make("RubyBalance", canvas.transform, "RubyBalance").transform.position = new Vector3(3, 5, 0);
 
         root.SetActive(true);
+    }
+
+    /// <summary>
+    /// What scene 1 holds in both programs: the inactive scene root with MainController and
+    /// DialogController, and the inactive prefab root.
+    /// </summary>
+    static GameObject GameplayScene(string name, out GameObject prefabs)
+    {
+        prefabs = Make(name + "Prefabs", null);
+        prefabs.SetActive(false);
+        GameObject root = Make(name + "Scene", null);
+        root.SetActive(false);
+
+        Make("MainController", root.transform).AddComponent<MainController>().musicByWorld = new Music.Type[0];
+        DialogControllerObject(root.transform, prefabs.transform);
+        return root;
     }
 
     static GameObject Make(string name, Transform parent, string tag = null)
