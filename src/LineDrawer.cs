@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Builds the player's chain in the link game. A press on a tile starts it; moving onto a free
-/// neighbour (8 directions) of equal weight, or from the third tile on of double weight, adds it;
+/// neighbour (4 directions) of equal weight, or from the third tile on of double weight, adds it;
 /// moving back onto the previous tile drops the last one. Releasing merges a chain of two or more
 /// into its last tile.
 /// </summary>
@@ -66,7 +66,7 @@ public class LineDrawer : MonoBehaviour
                 return;
             }
 
-            bool isNeighbour = Mathf.Abs(mapTile.row - last.row) <= 1 && Mathf.Abs(mapTile.column - last.column) <= 1;
+            bool isNeighbour = Mathf.Abs(mapTile.row - last.row) + Mathf.Abs(mapTile.column - last.column) == 1;
             bool isWeightFit = mapTile.weight == last.weight || (chain.Count >= 2 && mapTile.weight == last.weight * 2);
             if (isNeighbour && isWeightFit && !mapTile.Occupied)
             {
