@@ -543,6 +543,7 @@ public class GameManager : MonoBehaviour {
 
     private void ShowUIBoosterTutorial (BoosterType boosterType) {
         Prefs.selectedBoosterId = (int) boosterType;
+        UpdateUIBoosterTutorialQuestionImages ();
         DialogController.instance.ShowDialog(DialogType.BoosterExplanation, DialogShow.STACK);
     }
 
