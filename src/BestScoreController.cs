@@ -1,13 +1,13 @@
 using UnityEngine;
 
 /// <summary>
-/// Best score, stored per game mode.
+/// Best score, stored per game mode: the link game's own while it runs, else the block game's.
 /// </summary>
 public static class BestScoreController
 {
     static string Key()
     {
-        return "best_score_" + (int)Game.CurrentMode;
+        return "best_score_" + (int)(GameManager.Instance != null ? GameManager.CurrentMode : Game.CurrentMode);
     }
 
     public static int GetBalance()
