@@ -72,11 +72,11 @@ public class LinkTests
     }
 
     [Theory]
-    [InlineData("link 0 1 0 0 1 0", 4, 4)]         // a double is refused as the second tile
+    [InlineData("link 0 1 0 0 1 1", 4, 4)]         // a double is refused as the second tile
     [InlineData("link 0 2 0 1 0 0", 8, 8)]         // from the third tile on it is taken
-    [InlineData("link 1 2 0 1 1 0 0 0", 8, 8)]     // diagonals; 2+2+2+4 = 10 rounds down to 8
+    [InlineData("link 1 2 1 1 1 0 0 0", 8, 8)]     // 2+2+2+4 = 10 rounds down to 8
     [InlineData("link 0 1 1 1 0 1 0 0", 4, 0)]     // backing up leaves one tile: nothing merges
-    [InlineData("link 0 1 0 3", 4, 0)]             // not a neighbour
+    [InlineData("link 0 1 1 0", 4, 0)]             // tiles that touch at a corner are not neighbours
     public void ChainRules(string link, int bottom, int score)
     {
         Enter();
@@ -123,6 +123,19 @@ public class LinkTests
 
         Assert.Equal(coins, CurrencyController.GetBalance());
         Assert.Equal(score, ScoreController.GetBalance());
+    }
+
+    [Fact]
+    public void TheBestScoreIsKeptApartFromTheBlockGamesClassicBest()
+    {
+        TestHost.Start("link");
+        Prefs.firstTutorialPanelState = true;
+        PlayerPrefs.SetInt("best_score_0", 99999);
+        TestHost.Run("call HomeController OnClickModeButton 0");
+        Board((i, j) => i == 0 ? 2 : Stuck(i, j));
+
+        Assert.Contains("score 4  best 4", TestHost.Run("link 0 0 0 1"));
+        Assert.Equal(99999, PlayerPrefs.GetInt("best_score_0", 0));
     }
 
     [Theory]
@@ -188,6 +201,7 @@ public class LinkTests
         Board((i, j) => i == 2 ? 4 << j : Stuck(i, j));
 
         Assert.Contains("BoosterExplanationDialog", TestHost.Run("call GameManager OnHammerButtonClick"));
+        Assert.False(GameManager.Instance.UIBoosterTutorialQuestionImage1.activeSelf);
         TestHost.Run("call Dialog Close");
         Assert.Contains("ShopDialog", TestHost.Run("call GameManager OnHammerButtonClick"));
         TestHost.Run("call Dialog Close");
