@@ -733,6 +733,7 @@ public class GameManager : MonoBehaviour {
 
     private void StateHandlerWin2048 () {
         Instance.SaveGame0 ();
+        DialogController.instance.ShowDialog (DialogType.Win, DialogShow.STACK);
         ReportData ();
     }
 

@@ -178,10 +178,9 @@ public class MapManager : MonoBehaviour
     #region MapTile
     public MapTile GetMapTileByOneIndex(int index)
     {
-        // Divides and takes the remainder by xSize but indexes [row, column] as [x, y]; this lines
-        // up only while xSize equals ySize.
-        int row = index / xSize;
-        int column = index % xSize;
+        // CreateBoard lists the cells with y as the inner stride.
+        int row = index / ySize;
+        int column = index % ySize;
 
         return mapTiles[row, column];
     }
@@ -331,8 +330,7 @@ public class MapManager : MonoBehaviour
 
     public void AnimExplode()
     {
-        // Holds the time of the last tile moved in the scan rather than the largest, and NextTurn
-        // is delayed by it.
+        // Holds the longest fall time, and NextTurn is delayed by it.
         float mxTimeForTilesWithNeedFlyColumns = 0; //move map on game field
         List <int> maxColumnsPerRow = new List<int>();
         for (int x = 0; x < xSize; x++)
@@ -411,7 +409,11 @@ public class MapManager : MonoBehaviour
                 topMapTile = mapTiles[x, y];
                 if(0 < topMapTile.needFlyColumns)
                 {
-                    mxTimeForTilesWithNeedFlyColumns = topMapTile.needFlyColumns * flyOneMapTile;
+                    float flyTime = topMapTile.needFlyColumns * flyOneMapTile;
+                    if (mxTimeForTilesWithNeedFlyColumns < flyTime)
+                    {
+                        mxTimeForTilesWithNeedFlyColumns = flyTime;
+                    }
 
                     var lastPos = topMapTile.transform.position;
 
@@ -420,7 +422,7 @@ public class MapManager : MonoBehaviour
                     // spot; flight time grows with distance.
                     topMapTile.transform.position = topMapTile.transform.position + Vector3.up * offsetForMapTiles.y * needFlyColumns;
 
-                    iTween.MoveTo(topMapTile.gameObject, lastPos, mxTimeForTilesWithNeedFlyColumns);
+                    iTween.MoveTo(topMapTile.gameObject, lastPos, flyTime);
 
                     topMapTile.needFlyColumns = 0;
                 }

@@ -104,6 +104,31 @@ public class LinkTests
         Assert.All(new[] { T(0, 0), T(0, 4), T(1, 3), T(1, 4) }, t => Assert.Contains(t.weight, Fresh));
     }
 
+    [Fact]
+    public void TheTurnComesBackOnlyOnceEveryTileHasLanded()
+    {
+        Enter();
+        Board((i, j) => i < 2 && j < 4 ? 2 : Stuck(i, j));
+        Vector3 P(int i, int j) => LineDrawer.instance.mapTilePositions[i * 5 + j];
+
+        // Row 0 loses three tiles and row 1, scanned last, one: row 0's tiles fall furthest.
+        Input.SetMouseButton(0, true);
+        foreach (Vector3 point in new[] { P(0, 2), P(0, 1), P(0, 0), P(1, 0), P(1, 1) })
+        {
+            Input.SetMousePosition(point);
+            Engine.Frame();
+        }
+        Input.SetMouseButton(0, false);
+        Engine.Frame();
+
+        for (int frame = 0; GameManager.Instance.CurrentState != GameState.GamersTurn; frame++)
+        {
+            Assert.True(frame < 120);
+            Engine.Frame();
+        }
+        Assert.All(MapManager.instance.mapTiles.Cast<MapTile>(), t => Assert.True(Vector2.Distance(P(t.row, t.column), t.transform.position) < 0.01f));
+    }
+
     [Theory]
     [InlineData(3, 2, 1, 0, 4)]
     [InlineData(7, 2, 1, 1, 16)]
@@ -139,9 +164,9 @@ public class LinkTests
     }
 
     [Theory]
-    [InlineData(1024, 0, "none", "score 2048 reported")]                // won by 2048
-    [InlineData(16, 100000, "WinDialog(Clone)", "score 512 reported")]  // stuck, not the best score
-    public void TheEndClearsTheSaveAndReports(int weight, int best, string dialog, string report)
+    [InlineData(1024, 0, "score 2048 reported")]        // won by 2048
+    [InlineData(16, 100000, "score 512 reported")]      // stuck, not the best score
+    public void TheEndClearsTheSaveAndReports(int weight, int best, string report)
     {
         Enter();
         BestScoreController.SetBalance(best);
@@ -161,7 +186,7 @@ public class LinkTests
             Console.SetOut(console);
         }
 
-        Assert.Contains("dialogs: " + dialog, view);
+        Assert.Contains("dialogs: WinDialog(Clone)", view);
         Assert.Equal("", CPlayerPrefs.GetString("save4"));
         Assert.Contains(report, log.ToString());
         Assert.Equal(best == 0, log.ToString().Contains("score " + ScoreController.GetBalance() + " reported"));
