@@ -65,14 +65,10 @@ public class Audio : MonoBehaviour
     }
 
     /// <summary>
-    /// Muting stops this from running, so a game-over sound that began before muting keeps playing.
+    /// Stops even while muted, so a game-over sound that began before muting ends too.
     /// </summary>
     public void StopPlayingGameOver()
     {
-        if (Preferences.IsMuted())
-        {
-            return;
-        }
         AudioGameOver.Stop();
     }
 

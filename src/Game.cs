@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -294,6 +295,7 @@ public class Game : MonoBehaviour
         {
             Destroy(go);
         }
+        NextFigureList.Clear();
 
         GameObject[] blockGameObjects = GameObject.FindGameObjectsWithTag("Block");
         foreach (GameObject go in blockGameObjects)
@@ -1143,9 +1145,9 @@ public class Game : MonoBehaviour
                 line += ",";
                 // World position is saved as well as grid position, so a block appears exactly
                 // where it was drawn.
-                line += mb.LinkedBlock.transform.position.x;
+                line += mb.LinkedBlock.transform.position.x.ToString(CultureInfo.InvariantCulture);
                 line += ",";
-                line += mb.LinkedBlock.transform.position.y;
+                line += mb.LinkedBlock.transform.position.y.ToString(CultureInfo.InvariantCulture);
 
                 // Bomb mode appends the armed flag and countdown per cell, making seven fields
                 // instead of five.
@@ -1184,8 +1186,8 @@ public class Game : MonoBehaviour
                 int x = int.Parse(data[0]);
                 int y = int.Parse(data[1]);
                 int v = int.Parse(data[2]);
-                float wx = float.Parse(data[3]);
-                float wy = float.Parse(data[4]);
+                float wx = float.Parse(data[3], CultureInfo.InvariantCulture);
+                float wy = float.Parse(data[4], CultureInfo.InvariantCulture);
 
                 int val_occ=0;
                 int val_cdc = 0;
@@ -2001,7 +2003,7 @@ public class Game : MonoBehaviour
                                                 }
                                             }
                                         }
-                                        if (j > 1)
+                                        if (j > 0)
                                         {
                                             GameObject room2 = Map[i, j - 1];
                                             if (room2 != null)
@@ -2013,7 +2015,7 @@ public class Game : MonoBehaviour
                                                 }
                                             }
                                         }
-                                        if (y > 1)
+                                        if (y > 0)
                                         {
                                             GameObject room2 = Map[x, y - 1];
                                             if (room2 != null)
@@ -2025,7 +2027,7 @@ public class Game : MonoBehaviour
                                                 }
                                             }
                                         }
-                                        if (i > 1)
+                                        if (i > 0)
                                         {
                                             GameObject room2 = Map[i - 1, j];
                                             if (room2 != null)
@@ -2037,7 +2039,7 @@ public class Game : MonoBehaviour
                                                 }
                                             }
                                         }
-                                        if (x > 1)
+                                        if (x > 0)
                                         {
                                             GameObject room2 = Map[x - 1, y];
                                             if (room2 != null)
@@ -2838,7 +2840,7 @@ public class Game : MonoBehaviour
         isRotating = true;
         if(startRotation == -1)
         {
-            startRotation = (int)obj.transform.eulerAngles.z;
+            startRotation = (int)Math.Round(obj.transform.eulerAngles.z);
         }
         var fromAngle = obj.transform.rotation;
         var toAngle = Quaternion.Euler(obj.transform.eulerAngles + byAngles);

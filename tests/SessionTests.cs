@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -49,6 +50,26 @@ public class SessionTests
         string view = TestHost.Run(PauseButton, Home, "call HomeController PreviousPage", "call HomeController OnClickModeButton 0");
 
         Assert.Equal(played, Kept(view));
+    }
+
+    [Fact]
+    public void AGameSavedWhereTheDecimalSeparatorIsACommaResumesInPlace()
+    {
+        StartWatched();
+        CultureInfo comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        comma.NumberFormat.NumberDecimalSeparator = ",";
+        CultureInfo.CurrentCulture = comma;
+        try
+        {
+            TestHost.Run("call HomeController OnClickModeButton 0", "drop 0 2 2", PauseButton, Home, "call HomeController OnClickModeButton 0");
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        }
+
+        MapBlock cell = Game.Instance.Map[2, 2].GetComponent<MapBlock>();
+        Assert.True(Vector2.Distance(cell.Center, cell.LinkedBlock.transform.position) < 0.01f);
     }
 
     [Theory]
