@@ -222,7 +222,7 @@ public static class Host
         return null;
     }
 
-    static string Link(string[] words)
+    public static string Link(string[] words)
     {
         Vector3[] points = new Vector3[(words.Length - 1) / 2];
         for (int k = 0; k < points.Length; k++)

@@ -112,14 +112,8 @@ public class LinkTests
         Vector3 P(int i, int j) => LineDrawer.instance.mapTilePositions[i * 5 + j];
 
         // Row 0 loses three tiles and row 1, scanned last, one: row 0's tiles fall furthest.
-        Input.SetMouseButton(0, true);
-        foreach (Vector3 point in new[] { P(0, 2), P(0, 1), P(0, 0), P(1, 0), P(1, 1) })
-        {
-            Input.SetMousePosition(point);
-            Engine.Frame();
-        }
-        Input.SetMouseButton(0, false);
-        Engine.Frame();
+        // The link command's drag, without the second of frames that the command runs after it.
+        Host.Link("link 0 2 0 1 0 0 1 0 1 1".Split(' '));
 
         for (int frame = 0; GameManager.Instance.CurrentState != GameState.GamersTurn; frame++)
         {
