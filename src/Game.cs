@@ -662,11 +662,10 @@ public class Game : MonoBehaviour
         for(int i = 0; i < roomsList.Count; ++i)
         {
             MapBlock mb = roomsList[i];
-            MapBlock mbList = mb;
             TempMatches.Clear();
-            int val = (int)mbList.TempLinkedBlock.GetComponent<BlockProperties>().Value;
-            int x = mbList.Position.X;
-            int y = mbList.Position.Y;
+            int val = mb.TempLinkedBlock.GetComponent<BlockProperties>().Value;
+            int x = mb.Position.X;
+            int y = mb.Position.Y;
             TempMergeValue(val, x, y);
             if(TempMatches.Count >= 3)
             {
@@ -2298,7 +2297,7 @@ public class Game : MonoBehaviour
             return false;
         }
 
-        int val = (int)mb.LinkedBlock.GetComponent<BlockProperties>().Value;
+        int val = mb.LinkedBlock.GetComponent<BlockProperties>().Value;
         int x = mb.Position.X;
         int y = mb.Position.Y;
         MergeValue(val, x, y);
