@@ -94,7 +94,7 @@ public class Game : MonoBehaviour
     LinkedList<MapBlock> LastSnapped = new LinkedList<MapBlock>();
 
     int countMerges;
-    bool[,] marked = new bool[5, 5];
+    bool[,] marked = new bool[GridSize, GridSize];
 
     Transform _FigTransform;
     bool _FigureReturning = false;
@@ -1952,9 +1952,9 @@ public class Game : MonoBehaviour
                 // dangers[v] marks values that already have an equal neighbour with a free cell
                 // nearby, so dealing v could complete a group.
                 for (int i = 1; i < 7; ++i) { dangers[i] = false; }
-                for (int i = 0; i < 5; ++i)
+                for (int i = 0; i < GridSize; ++i)
                 {
-                    for (int j = 0; j < 5; ++j)
+                    for (int j = 0; j < GridSize; ++j)
                     {
                         GameObject room = Map[i, j];
                         if (room == null) continue;
@@ -1972,7 +1972,7 @@ public class Game : MonoBehaviour
                                     if (Math.Abs(i2 - j2) == 0) continue;
                                     int x = i + i2;
                                     int y = j + j2;
-                                    if (x < 0 || y < 0 || x >= 5 || y >= 5) continue;
+                                    if (x < 0 || y < 0 || x >= GridSize || y >= GridSize) continue;
                                     GameObject room1 = Map[x, y];
                                     if (room1 == null) continue;
                                     MapBlock mb1 = room1.GetComponent<MapBlock>();
@@ -2414,7 +2414,7 @@ public class Game : MonoBehaviour
                 {
                     for (int ay = y - 1; ay <= y + 1; ++ay)
                     {
-                        if (ax < 0 || ay < 0 || ax >= 5 || ay >= 5) continue;
+                        if (ax < 0 || ay < 0 || ax >= GridSize || ay >= GridSize) continue;
 
                         // For hex rows above and below, the out-of-reach corner depends on the
                         // parity of the target row. Even rows drop x-1 and odd rows drop x+1,
@@ -2482,7 +2482,7 @@ public class Game : MonoBehaviour
             Point p = stack.Pop();
             int x = p.X;
             int y = p.Y;
-            if (x < 0 || y < 0 || x >= 5 || y >= 5)
+            if (x < 0 || y < 0 || x >= GridSize || y >= GridSize)
             {
                 continue;
             }
@@ -2526,7 +2526,7 @@ public class Game : MonoBehaviour
         }
     }
 
-    bool[,] TempMarked = new bool[5, 5];
+    bool[,] TempMarked = new bool[GridSize, GridSize];
     LinkedList<MapBlock> TempMatches = new LinkedList<MapBlock>();
     /// <summary>
     /// Same flood fill as MergeValue, but used for trial placements. A cell with a real LinkedBlock
@@ -2550,7 +2550,7 @@ public class Game : MonoBehaviour
             Point p = stack.Pop();
             int x = p.X;
             int y = p.Y;
-            if (x < 0 || y < 0 || x >= 5 || y >= 5)
+            if (x < 0 || y < 0 || x >= GridSize || y >= GridSize)
             {
                 continue;
             }
