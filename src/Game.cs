@@ -1012,7 +1012,7 @@ public class Game : MonoBehaviour
             {
                 // During tutorial step 2 the rotate button stays hidden, so the player cannot
                 // rotate there.
-                if (Preferences.DemoStep != 02)
+                if (Preferences.DemoStep != 2)
                 {
                     r.SetActive(true);
                 }
@@ -1915,7 +1915,7 @@ public class Game : MonoBehaviour
                     go.transform.rotation = Quaternion.identity;
                 }
             }
-            else if (Preferences.DemoStep == 02)
+            else if (Preferences.DemoStep == 2)
             {
                 cont = BuildDoubleContainer(1, 2);
                 cont.transform.eulerAngles = new Vector3(0, 0, 60);
