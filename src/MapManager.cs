@@ -54,7 +54,7 @@ public class MapManager : MonoBehaviour
         {
             for (int y = 0; y < ySize; y++)
             {
-                var go = Instantiate(tile, new Vector3(originX + (xOffset * x), originY + (yOffset * y), 0), tile.transform.rotation) as GameObject;
+                var go = Instantiate(tile, new Vector3(originX + (xOffset * x), originY + (yOffset * y), 0), tile.transform.rotation);
                 go.transform.parent = this.transform;
 
                 mapTilePositions.Add(go.transform.position);
@@ -458,7 +458,6 @@ public class MapManager : MonoBehaviour
 
         MapTile mapTile;
 
-        GameObject targetGO = mapTileList[mapTileList.Count - 1].gameObject;
         for (int i = 0; i < count; i++)
         {
             mapTile = mapTileList[i];
@@ -574,9 +573,7 @@ public class MapManager : MonoBehaviour
     {
         Vector3 sourcePos = mapTile.transform.position;
         // Needs an object tagged "RubyBalance" in the scene as the flight destination.
-        Transform dest = GameObject.FindWithTag("RubyBalance").transform;
-
-        Transform destinationTransform = dest;
+        Transform destinationTransform = GameObject.FindWithTag("RubyBalance").transform;
 
         Vector3 midPos = CUtils.GetMiddlePoint(sourcePos, destinationTransform.position, -0.4f);
 
