@@ -444,10 +444,10 @@ public class GameManager : MonoBehaviour {
         CurrencyController.DebitBalance (hammerPrice);
         hammerPrice = hammerPrice * 2;
         UIUpdateBoosterPrices();
-        List<MapTile> mapTilesForCation = new List<MapTile> ();        
+        List<MapTile> mapTilesForExplosion = new List<MapTile> ();        
         mapTile.ExplodeByHammerBooster ();
-        mapTilesForCation.Add (mapTile);
-        MapManager.instance.Explode2 (mapTilesForCation);
+        mapTilesForExplosion.Add (mapTile);
+        MapManager.instance.Explode2 (mapTilesForExplosion);
 
         // Waits two hammer scale-animation durations before checking for moves, so the explosion
         // can finish first.
@@ -487,7 +487,7 @@ public class GameManager : MonoBehaviour {
         MapTile[,] mapTiles = MapManager.instance.mapTiles;
         MapTile mapTileOnFor;
 
-        List<MapTile> mapTilesForCation = new List<MapTile> ();
+        List<MapTile> mapTilesForExplosion = new List<MapTile> ();
         for (int xIndex = 0; xIndex < xSize; xIndex++) {
             for (int yIndex = 0; yIndex < ySize; yIndex++) {
                 mapTileOnFor = mapTiles[xIndex, yIndex];
@@ -495,12 +495,12 @@ public class GameManager : MonoBehaviour {
                 // clicked tile is the reference for the whole loop.
                 if (mapTileOnFor.weight == mapTile.weight) {
                     mapTileOnFor.ExplodeByHammerBooster ();
-                    mapTilesForCation.Add (mapTileOnFor);
+                    mapTilesForExplosion.Add (mapTileOnFor);
                 }
             }
         }
 
-        MapManager.instance.Explode2 (mapTilesForCation);
+        MapManager.instance.Explode2 (mapTilesForExplosion);
 
         Booster8888ButtonGO.transform.localScale = new Vector3(1f, 1f, 1);
     }
@@ -526,19 +526,19 @@ public class GameManager : MonoBehaviour {
         MapTile[,] mapTiles = MapManager.instance.mapTiles;
         MapTile mapTileOnFor;
 
-        List<MapTile> mapTilesForCation = new List<MapTile> ();
+        List<MapTile> mapTilesForExplosion = new List<MapTile> ();
         for (int xIndex = 0; xIndex < xSize; xIndex++) {
             for (int yIndex = 0; yIndex < ySize; yIndex++) {
                 mapTileOnFor = mapTiles[xIndex, yIndex];
                 if (System.Array.IndexOf(MapTile.INIT_WEIGHT, mapTileOnFor.weight) > 0) {
                     mapTileOnFor.ExplodeByHammerBooster ();
-                    mapTilesForCation.Add (mapTileOnFor);
+                    mapTilesForExplosion.Add (mapTileOnFor);
                 }
 
             }
         }
 
-        MapManager.instance.Explode2 (mapTilesForCation);
+        MapManager.instance.Explode2 (mapTilesForExplosion);
     }
 
     private void ShowUIBoosterTutorial (BoosterType boosterType) {
@@ -634,12 +634,12 @@ public class GameManager : MonoBehaviour {
         MapManager.instance.CreateBoard ();
 
         if (Prefs.firstTutorialPanelState) {
-            bool loaded = LoadGameJson ();
+            LoadGameJson ();
         }
 
         if (!Prefs.firstTutorialPanelState) {
             Prefs.firstTutorialPanelState = true;
-            GameObject go = Instantiate (UITutorialScreenPrefab);
+            Instantiate (UITutorialScreenPrefab);
             UITutorial.Instance.Init ();
         } else {
             Prefs.firstTutorialPanelRunningState = false;
@@ -744,12 +744,12 @@ public class GameManager : MonoBehaviour {
             GSControler.instance.ReportScore (ScoreController.GetBalance (), CurrentMode);
         }
 
-        int curMaxRMax = MapManager.instance.GetMaxWeightOnMap ();
+        int maxWeightOnMap = MapManager.instance.GetMaxWeightOnMap ();
         // The highest tile goes to a separate board under GameMode.NONE, and only when it beats
         // the last value posted.
-        if (curMaxRMax > Prefs.maxWeightOnMapReported) {
-            Prefs.maxWeightOnMapReported = curMaxRMax;
-            GSControler.instance.ReportScore (curMaxRMax, GameMode.NONE);
+        if (maxWeightOnMap > Prefs.maxWeightOnMapReported) {
+            Prefs.maxWeightOnMapReported = maxWeightOnMap;
+            GSControler.instance.ReportScore (maxWeightOnMap, GameMode.NONE);
         }
     }
     #endregion handlers states
