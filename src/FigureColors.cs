@@ -23,32 +23,30 @@ public class FigureColors {
     }
 
     static FigureColors () {
-        Dictionary<int, string> dictionary = new Dictionary<int, string> ();
-        dictionary.Add(2, "#0bc2ff");
-        dictionary.Add(4, "#a46aff");
-        dictionary.Add(8, "#3ade37");
-        dictionary.Add(16, "#3a7fff");
-        dictionary.Add(32, "#fdba16");
-        dictionary.Add(64, "#ff404a");
-        dictionary.Add(128, "#b92fff");
-        dictionary.Add(256, "#ff328e");
-        dictionary.Add(512, "#ff52dc");
-        dictionary.Add(1024, "#b1dd2d");
-        dictionary.Add(2048, "#ff9c25");
+        colorsDictionary = new Dictionary<int, string> ();
+        colorsDictionary.Add(2, "#0bc2ff");
+        colorsDictionary.Add(4, "#a46aff");
+        colorsDictionary.Add(8, "#3ade37");
+        colorsDictionary.Add(16, "#3a7fff");
+        colorsDictionary.Add(32, "#fdba16");
+        colorsDictionary.Add(64, "#ff404a");
+        colorsDictionary.Add(128, "#b92fff");
+        colorsDictionary.Add(256, "#ff328e");
+        colorsDictionary.Add(512, "#ff52dc");
+        colorsDictionary.Add(1024, "#b1dd2d");
+        colorsDictionary.Add(2048, "#ff9c25");
 
-        dictionary.Add(4096, "#038dff");
-        dictionary.Add(8192, "#5d25ff");
-        dictionary.Add(16384, "#0eb90d");
-        dictionary.Add(32768, "#0e35ff");
-        dictionary.Add(65536, "#fb7b05");
-        dictionary.Add(131072, "#ff1014");
-        dictionary.Add(262144, "#790bff");
-        dictionary.Add(524288, "#ff0c43");
-        dictionary.Add(1048576, "#ff17b5");
+        colorsDictionary.Add(4096, "#038dff");
+        colorsDictionary.Add(8192, "#5d25ff");
+        colorsDictionary.Add(16384, "#0eb90d");
+        colorsDictionary.Add(32768, "#0e35ff");
+        colorsDictionary.Add(65536, "#fb7b05");
+        colorsDictionary.Add(131072, "#ff1014");
+        colorsDictionary.Add(262144, "#790bff");
+        colorsDictionary.Add(524288, "#ff0c43");
+        colorsDictionary.Add(1048576, "#ff17b5");
 
-        dictionary.Add(2097152, "#6db70b");
-        dictionary.Add(4194304, "#ff5008");
-
-        colorsDictionary = dictionary;
+        colorsDictionary.Add(2097152, "#6db70b");
+        colorsDictionary.Add(4194304, "#ff5008");
     }
 }
