@@ -1303,15 +1303,13 @@ public class Game : MonoBehaviour
     //Init Collected AnimationEffect
     void ClaimEffect(Vector3 position, int bonusQuantity)
     {
-        var startPosition = position;
-
         var target = GameObject.FindWithTag("RubyBalance");
 
         var endPosition = target.transform;
 
-        var middlePoint = CUtils.GetMiddlePoint(startPosition, endPosition.position, -0.4f);
+        var middlePoint = CUtils.GetMiddlePoint(position, endPosition.position, -0.4f);
 
-        var path = new[] { startPosition, middlePoint, endPosition.position };
+        var path = new[] { position, middlePoint, endPosition.position };
 
 
         GameObject instantiatedPrefab = Instantiate(rubyFly);
